@@ -18,7 +18,7 @@ var valuable = new GameObject("Pong valuable");
 valuable.AddComponent<Rigidbody>();
 valuable.AddComponent<PhotonView>();
 var grab = valuable.AddComponent<PhysGrabObject>();
-var pong = valuable.AddComponent<AudioReactiveValuableDirect>();
+valuable.AddComponent<AudioReactiveValuableDirect>();
 
 string? line;
 while ((line = Console.ReadLine()) != null)
@@ -29,7 +29,6 @@ while ((line = Console.ReadLine()) != null)
         else if (word is "grab" or "drop") grab.grabbed = word == "grab";
         else if (word[0] is '+' or '-') Input.Hold(Enum.Parse<KeyCode>(word[1..]), word[0] == '+');
         else if (word == "screen") foreach (var drawn in GUI.Drawn) Console.WriteLine(drawn);
-        else if (word == "disable") pong.enabled = false;
     }
     Console.WriteLine($"-- {Time.unscaledTime:0.00}s");
 }

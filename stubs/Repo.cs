@@ -14,11 +14,11 @@ public class PlayerController : MonoBehaviour
 {
     public static PlayerController instance;
     public PlayerAvatar playerAvatarScript;
-    public float inputDisableTime, speedOverride, lookSpeedOverride;
+    public float inputDisableTime, speedOverride;
     void Awake() => instance = this;
     public void InputDisable(float time) => inputDisableTime = time;
     public void OverrideSpeed(float speed, float time) => speedOverride = speed;
-    public void OverrideLookSpeed(float lookSpeed, float timeIn, float timeOut, float time) => lookSpeedOverride = lookSpeed;
+    public void OverrideLookSpeed(float lookSpeed, float timeIn, float timeOut, float time) { }
 }
 
 public class PlayerAvatar : MonoBehaviour

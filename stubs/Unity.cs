@@ -74,7 +74,7 @@ public static class Engine
 public static class Debug
 {
     public static void Log(object message) => Console.WriteLine(message);
-    public static void LogWarning(object message) => Console.WriteLine(message);
+    public static void LogWarning(object message) => Log(message);
 }
 
 public enum KeyCode { W, S, UpArrow, DownArrow, F8 }
@@ -88,8 +88,6 @@ public static class Input
 }
 
 public static class Time { public static float deltaTime, unscaledTime; }
-
-public static class Mathf { public static float Clamp(float value, float min, float max) => Math.Max(min, Math.Min(max, value)); }
 
 public record struct Rect(float x, float y, float width, float height);
 

@@ -1,10 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection.Emit;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
 
-// The stand-ins are static: one class, so the tests run in turn, each in a fresh level.
+// The stand-ins are static: one class, so tests run in turn, each in a fresh level.
 public class PongTests
 {
     private readonly StringWriter _log = new();
@@ -27,6 +28,10 @@ public class PongTests
         valuable.AddComponent<PhysGrabObject>().grabbed = true;
         _pong = valuable.AddComponent<AudioReactiveValuableDirect>();
     }
+
+    // Before the game's: an assembly whose type fails to load.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void LoadBroken() => AssemblyBuilder.DefineDynamicAssembly(new("Broken"), AssemblyBuilderAccess.Run).DefineDynamicModule("m").DefineType("T");
 
     private static void Frames(int count) { for (int i = 0; i < count; i++) Engine.Step(1f / 60f); }
     private bool Running => PongHUD.Instance.ActiveFrom(_pong);

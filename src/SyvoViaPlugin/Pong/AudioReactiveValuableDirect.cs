@@ -170,7 +170,8 @@ public class AudioReactiveValuableDirect : Trap, IPunObservable
             else
             {
                 var chat = AppDomain.CurrentDomain.GetAssemblies()
-                    .SelectMany(a => a.GetTypes()).FirstOrDefault(x => x.Name == "ChatManager");
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types; } })
+                    .FirstOrDefault(x => x?.Name == "ChatManager");
                 if (chat != null)
                 {
                     var instance = chat.GetField("instance",

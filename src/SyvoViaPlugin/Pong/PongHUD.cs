@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -46,7 +47,7 @@ public class PongHUD : MonoBehaviour
         if (Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.UpArrow)) move -= 1f;
         if (Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.DownArrow)) move += 1f;
         _playerY = ClampPaddle(_playerY + move * PaddleSpeed * dt);
-        _aiY = ClampPaddle(Mathf.Clamp(_ballY, _aiY - AiSpeed * dt, _aiY + AiSpeed * dt));
+        _aiY = ClampPaddle(Math.Clamp(_ballY, _aiY - AiSpeed * dt, _aiY + AiSpeed * dt));
 
         float lastX = _ballX, face = Margin + PaddleW + BallSize / 2;
         _ballX += _velX * dt;
@@ -59,7 +60,7 @@ public class PongHUD : MonoBehaviour
         else if (_ballX > BoardW) Point(true);
     }
 
-    private float ClampPaddle(float y) => Mathf.Clamp(y, PaddleH / 2, BoardH - PaddleH / 2);
+    private float ClampPaddle(float y) => Math.Clamp(y, PaddleH / 2, BoardH - PaddleH / 2);
 
     // An angle set by where the ball met the paddle; a little faster.
     private void Hit(float paddleY)
@@ -67,7 +68,7 @@ public class PongHUD : MonoBehaviour
         float offset = (_ballY - paddleY) / ((PaddleH + BallSize) / 2);
         if (offset < -1f || offset > 1f) return;
         _velX = -_velX * SpeedUp;
-        _velY = offset * System.Math.Abs(_velX);
+        _velY = offset * Math.Abs(_velX);
     }
 
     private void Point(bool toPlayer)
@@ -79,7 +80,7 @@ public class PongHUD : MonoBehaviour
         else Serve(toPlayer ? 1f : -1f);
     }
 
-    // From the centre towards the side that lost the point; no randomness.
+    // From the centre towards the side that lost the point.
     private void Serve(float towards)
     {
         _ballX = BoardW / 2;
