@@ -135,8 +135,7 @@ public class AudioReactiveValuableDirect : Trap, IPunObservable
             // ---- SINGLEPLAYER: hurt by the current health, PlayerDeath as fallback ----
             if (!GameManager.Multiplayer())
             {
-                var avType = localAvatar.GetType();
-                var healthField = avType.GetField("playerHealth",
+                var healthField = localAvatar.GetType().GetField("playerHealth",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                 object playerHealth = healthField != null ? healthField.GetValue(localAvatar) : null;
 
