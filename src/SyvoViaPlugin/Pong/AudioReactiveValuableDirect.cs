@@ -142,10 +142,10 @@ public class AudioReactiveValuableDirect : Trap, IPunObservable
                 if (playerHealth != null)
                 {
                     // Read the current HP so one call takes it to zero.
-                    var maxHealthField = playerHealth.GetType().GetField("health",
+                    var currentHealthField = playerHealth.GetType().GetField("health",
                         BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-                    int currentHealth = maxHealthField != null
-                        ? (int)maxHealthField.GetValue(playerHealth) : 9999;
+                    int currentHealth = currentHealthField != null
+                        ? (int)currentHealthField.GetValue(playerHealth) : 9999;
 
                     var hurtMethod = playerHealth.GetType().GetMethod("Hurt",
                         BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public,
